@@ -1,0 +1,7 @@
+namespace RiceMillManagement
+{
+    public partial class Logout
+    {
+        protected global::System.Web.UI.WebControls.Button btnLogin;
+    }
+}
