@@ -44,6 +44,7 @@ namespace RiceMillManagement
                     DateTime.Now.ToString("yyyy-MM-dd");
 
                 LoadGrid();
+                if (Request.QueryString["editid"] != null) gvPayment_RowCommand(gvPayment, new GridViewCommandEventArgs(gvPayment, new CommandEventArgs("EditRow", Request.QueryString["editid"])));
             }
         }
 
