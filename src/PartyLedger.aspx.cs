@@ -266,10 +266,10 @@ namespace RiceMillManagement
             else if (e.CommandName == "PrintLedger")
             {
                 string printUrl = "";
-                if (type == "Purchase") printUrl = "PrintPurchaseSlip.aspx?id=" + id;
+                if (type == "Purchase") printUrl = "PrintSlip.aspx?id=" + id;
                 else if (type == "Sale") printUrl = "PrintSaleSlip.aspx?id=" + id;
                 else if (type == "Payment Pay") printUrl = "PaymentSlip.aspx?id=" + id;
-                else if (type == "Payment Receive") printUrl = "PaymentReceiveSlip.aspx?id=" + id;
+                else if (type == "Payment Receive") printUrl = "PaymentSlip.aspx?id=" + id;
 
                 if (!string.IsNullOrEmpty(printUrl))
                 {
