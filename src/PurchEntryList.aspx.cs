@@ -255,7 +255,7 @@ namespace RiceMillManagement
                 try
                 {
                     // 1. Decrease stock entries in StockMaster before clearing the details
-                    SqlCommand cmdGet = new SqlCommand("SELECT ProductId, VarietyId, GodownId, NoOfBags, Weight FROM PurchaseDetails WHERE EntryId=@EntryId", con, tx);
+                    SqlCommand cmdGet = new SqlCommand("SELECT d.ProductId, d.VarietyId, e.GodownId, d.NoOfBags, d.Weight FROM PurchaseDetails d INNER JOIN PurchaseEntry e ON e.EntryId = d.EntryId WHERE d.EntryId=@EntryId", con, tx);
                     cmdGet.Parameters.AddWithValue("@EntryId", id);
                     SqlDataAdapter da = new SqlDataAdapter(cmdGet);
                     DataTable dt = new DataTable();
@@ -265,7 +265,7 @@ namespace RiceMillManagement
                     {
                         SqlCommand cmdR = new SqlCommand(@"
                             UPDATE StockMaster SET TotalBags = ISNULL(TotalBags,0) - @B, TotalWeight = ISNULL(TotalWeight,0) - @W
-                            WHERE ProductId=@P AND VarietyId=@V AND GodownId=@G", con, tx);
+                            WHERE ProductId=@P AND ISNULL(VarietyId,0)=@V AND GodownId=@G", con, tx);
                         cmdR.Parameters.AddWithValue("@B", Convert.ToInt32(dr["NoOfBags"]));
                         cmdR.Parameters.AddWithValue("@W", Convert.ToDecimal(dr["Weight"]));
                         cmdR.Parameters.AddWithValue("@P", Convert.ToInt32(dr["ProductId"]));

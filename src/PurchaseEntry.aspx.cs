@@ -243,7 +243,7 @@ namespace RiceMillManagement
                                 END", con, transaction);
 
                             cmdStock.Parameters.AddWithValue("@TotalBags", Convert.ToInt32(r["NoOfBags"]));
-                            cmdStock.Parameters.AddWithValue("@NetWeight", weightKg);
+                            cmdStock.Parameters.AddWithValue("@NetWeight", weightKg / 100);
                             cmdStock.Parameters.AddWithValue("@ProductId", Convert.ToInt32(r["ProductId"]));
                             cmdStock.Parameters.AddWithValue("@GodownId", selectedGodownId);
                             cmdStock.ExecuteNonQuery();

@@ -310,7 +310,7 @@ namespace RiceMillManagement
                     UPDATE StockMaster 
                     SET TotalBags = ISNULL(TotalBags,0) - @B, 
                         TotalWeight = ISNULL(TotalWeight,0) - @W 
-                    WHERE ProductId=@P AND VarietyId=@V AND GodownId=@G", con, tran);
+                    WHERE ProductId=@P AND ISNULL(VarietyId,0)=@V AND GodownId=@G", con, tran);
 
                         cmdPullStk.Parameters.AddWithValue("@B", b);
                         cmdPullStk.Parameters.AddWithValue("@W", w); // 🔥 Matching ActualDecimal against SQL Decimals
@@ -398,7 +398,7 @@ namespace RiceMillManagement
 
                         if (newGodownId > 0)
                         {
-                            SqlCommand cmdCheckStk = new SqlCommand("SELECT COUNT(*) FROM StockMaster WHERE ProductId=@P AND VarietyId=@V AND GodownId=@G", con, tran);
+                            SqlCommand cmdCheckStk = new SqlCommand("SELECT COUNT(*) FROM StockMaster WHERE ProductId=@P AND ISNULL(VarietyId,0)=@V AND GodownId=@G", con, tran);
                             cmdCheckStk.Parameters.AddWithValue("@P", Convert.ToInt32(r["ProductId"]));
                             cmdCheckStk.Parameters.AddWithValue("@V", Convert.ToInt32(r["VarietyId"]));
                             cmdCheckStk.Parameters.AddWithValue("@G", newGodownId);
@@ -410,7 +410,7 @@ namespace RiceMillManagement
                             UPDATE StockMaster 
                             SET TotalBags = ISNULL(TotalBags,0) + @B, 
                                 TotalWeight = ISNULL(TotalWeight,0) + @W 
-                            WHERE ProductId=@P AND VarietyId=@V AND GodownId=@G", con, tran);
+                            WHERE ProductId=@P AND ISNULL(VarietyId,0)=@V AND GodownId=@G", con, tran);
                                 cmdAddStk.Parameters.AddWithValue("@B", Convert.ToInt32(r["NoOfBags"]));
                                 cmdAddStk.Parameters.AddWithValue("@W", gridWeightDecimal); // 🔥 Clean match
                                 cmdAddStk.Parameters.AddWithValue("@P", Convert.ToInt32(r["ProductId"]));

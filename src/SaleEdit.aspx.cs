@@ -337,7 +337,7 @@ namespace RiceMillManagement
                             UPDATE StockMaster 
                             SET TotalBags = ISNULL(TotalBags,0) + @B, 
                                 TotalWeight = ISNULL(TotalWeight,0) + @W 
-                            WHERE ProductId=@P AND VarietyId=@V AND GodownId=@G", con, trans);
+                            WHERE ProductId=@P AND ISNULL(VarietyId,0)=@V AND GodownId=@G", con, trans);
                         revStock.Parameters.AddWithValue("@B", Convert.ToInt32(oldRow["NoOfBags"]));
                         revStock.Parameters.AddWithValue("@W", Convert.ToDecimal(oldRow["Weight"]));
                         revStock.Parameters.AddWithValue("@P", Convert.ToInt32(oldRow["ProductId"]));
@@ -451,7 +451,7 @@ namespace RiceMillManagement
                                 UPDATE StockMaster 
                                 SET TotalBags = ISNULL(TotalBags,0) - @TotalBags, 
                                     TotalWeight = ISNULL(TotalWeight,0) - @NetWeight
-                                WHERE ProductId=@ProductId AND VarietyId=@VarietyId AND GodownId=@GodownId", con, trans);
+                                WHERE ProductId=@ProductId AND ISNULL(VarietyId,0)=@VarietyId AND GodownId=@GodownId", con, trans);
                             deductStock.Parameters.AddWithValue("@TotalBags", currentBags);
                             deductStock.Parameters.AddWithValue("@NetWeight", currentWeight);
                             deductStock.Parameters.AddWithValue("@ProductId", productId);

@@ -301,7 +301,7 @@ namespace RiceMillManagement
                             TotalWeight = ISNULL(TotalWeight,0) - @NetWeight
                         WHERE ProductId=@ProductId AND GodownId=@GodownId", con, tran);
                             stkCmd.Parameters.AddWithValue("@TotalBags", Convert.ToInt32(dr["NoOfBags"]));
-                            stkCmd.Parameters.AddWithValue("@NetWeight", weightKg);
+                            stkCmd.Parameters.AddWithValue("@NetWeight", weightKg / 100);
                             stkCmd.Parameters.AddWithValue("@ProductId", Convert.ToInt32(dr["ProductId"]));
                             stkCmd.Parameters.AddWithValue("@GodownId", gId);
                             stkCmd.ExecuteNonQuery();

@@ -152,7 +152,7 @@ namespace RiceMillManagement
                     UPDATE StockMaster
                     SET TotalBags = ISNULL(TotalBags,0) + @Bags,
                         TotalWeight = ISNULL(TotalWeight,0) + @Weight
-                    WHERE ProductId=@ProductId AND VarietyId=@VarietyId AND GodownId=@GodownId", con, tran);
+                    WHERE ProductId=@ProductId AND ISNULL(VarietyId,0)=@VarietyId AND GodownId=@GodownId", con, tran);
 
                         cmdStock.Parameters.AddWithValue("@Bags", Convert.ToInt32(dr["NoOfBags"]));
                         cmdStock.Parameters.AddWithValue("@Weight", Convert.ToDecimal(dr["Weight"]));
