@@ -6,8 +6,8 @@
     </style>
     <h2>Purchase Entries</h2>
     <div class="card">
-        From <asp:TextBox ID="txtFromDate" runat="server" TextMode="Date" />
-        To <asp:TextBox ID="txtToDate" runat="server" TextMode="Date" />
+        From <asp:TextBox ID="txtFromDate" runat="server" />
+        To <asp:TextBox ID="txtToDate" runat="server" />
         <asp:DropDownList ID="ddlProduct" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ddlProduct_SelectedIndexChanged" />
         <asp:DropDownList ID="ddlVariety" runat="server" />
         <asp:TextBox ID="txtSearch" runat="server" placeholder="Party / vehicle / RTS" />

@@ -4,7 +4,7 @@
     <asp:HiddenField ID="hfEntryId" runat="server" />
     <div class="card">
         <h3>Truck / Kanta</h3>
-        <div class="form-row"><label>Date</label><asp:TextBox ID="txtDate" runat="server" TextMode="Date" />
+        <div class="form-row"><label>Date</label><asp:TextBox ID="txtDate" runat="server" />
             <label>RTS No</label><asp:TextBox ID="txtRTS" runat="server" /></div>
         <div class="form-row"><label>Party</label><asp:DropDownList ID="ddlParty" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ddlParty_SelectedIndexChanged" />
             <label>Party Type</label><asp:DropDownList ID="ddlPartyType" runat="server">
