@@ -76,7 +76,7 @@ public class WebForm
         return await Load(await http.PostAsync(action, new FormUrlEncodedContent(values)));
     }
 
-    /// <summary>Posts back through a grid's command link or button whose postback argument or
+    /// <summary>Posts back through a grid's command link or button whose postback argument, ID, text or
     /// name holds <paramref name="command"/> and which sits in the row that contains <paramref name="rowText"/>.</summary>
     public async Task<WebForm> RowCommand(string gridId, string rowText, string command)
     {
@@ -86,7 +86,8 @@ public class WebForm
         {
             string postBack = el.GetAttribute("href") + " " + el.GetAttribute("onclick");
             var m = Regex.Match(postBack, @"__doPostBack\('([^']*)','([^']*)'\)");
-            if (m.Success && m.Groups[2].Value.Contains(command))
+            bool named = (el.Id ?? "").Contains(command) || el.TextContent.Trim() == command;
+            if (m.Success && (m.Groups[2].Value.Contains(command) || named))
                 return await Post(target: m.Groups[1].Value, argument: m.Groups[2].Value);
             if (el is IHtmlInputElement input && (input.Value == command || input.Name.EndsWith(command)))
                 return await Post(submit: input.Name);
