@@ -2,7 +2,7 @@
 <asp:Content ContentPlaceHolderID="MainContent" runat="server">
     <h2>Stock Shift</h2>
     <div class="card">
-        <div class="form-row"><label>Date</label><asp:TextBox ID="txtDate" runat="server" TextMode="Date" /></div>
+        <div class="form-row"><label>Date</label><asp:TextBox ID="txtDate" runat="server" placeholder="yyyy-mm-dd" /></div>
         <div class="form-row"><label>Product</label><asp:DropDownList ID="ddlProduct" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ddlProduct_SelectedIndexChanged" /></div>
         <div class="form-row"><label>From Godown</label><asp:DropDownList ID="ddlFrom" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ddlFrom_SelectedIndexChanged" /></div>
         <div class="form-row"><label>To Godown</label><asp:DropDownList ID="ddlTo" runat="server" /></div>
