@@ -447,7 +447,7 @@ namespace RiceMillManagement
                     cmdStkCln.ExecuteNonQuery();
 
                     tran.Commit();
-                    Response.Redirect("PurchEntryList.aspx");
+                    Response.Redirect("PurchEntryList.aspx", false);
                 }
                 catch (Exception ex)
                 {
