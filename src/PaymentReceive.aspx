@@ -2,9 +2,9 @@
 <asp:Content ContentPlaceHolderID="MainContent" runat="server">
     <h2>Payment Receive</h2>
     <div class="card">
-        <div class="form-row"><label>Date</label><asp:TextBox ID="txtDate" runat="server" type="date" required="required" /></div>
+        <div class="form-row"><label>Date</label><asp:TextBox ID="txtDate" runat="server" required="required" /></div>
         <div class="form-row"><label>Party</label><asp:DropDownList ID="ddlParty" runat="server" /></div>
-        <div class="form-row"><label>Amount</label><asp:TextBox ID="txtAmount" runat="server" type="number" step="0.01" required="required" /></div>
+        <div class="form-row"><label>Amount</label><asp:TextBox ID="txtAmount" runat="server" required="required" /></div>
         <div class="form-row"><label>Mode</label><asp:DropDownList ID="ddlMode" runat="server">
             <asp:ListItem>Cash</asp:ListItem><asp:ListItem>Bank</asp:ListItem><asp:ListItem>UPI</asp:ListItem><asp:ListItem>Cheque</asp:ListItem>
         </asp:DropDownList></div>
