@@ -3,8 +3,8 @@
     <h2>Trading Deal</h2>
     <div class="card">
         <asp:HiddenField ID="hfDealId" runat="server" />
-        <div class="form-row"><label>Deal Date</label><asp:TextBox ID="txtDealDate" runat="server" TextMode="Date" /></div>
-        <div class="form-row"><label>Expected Final Date</label><asp:TextBox ID="txtExpectedFinalDate" runat="server" TextMode="Date" /></div>
+        <div class="form-row"><label>Deal Date</label><asp:TextBox ID="txtDealDate" runat="server" /></div>
+        <div class="form-row"><label>Expected Final Date</label><asp:TextBox ID="txtExpectedFinalDate" runat="server" /></div>
         <div class="form-row"><label>Party</label><asp:DropDownList ID="ddlParty" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ddlParty_SelectedIndexChanged" /></div>
         <div class="form-row"><label>Party Type</label><asp:TextBox ID="txtPartyType" runat="server" ReadOnly="true" /></div>
         <div class="form-row"><label>Broker</label><asp:DropDownList ID="ddlBroker" runat="server" /></div>
@@ -26,7 +26,7 @@
                 <asp:ListItem>Final</asp:ListItem>
             </asp:DropDownList></div>
         <div class="form-row"><label>Advance</label><asp:TextBox ID="txtAdvance" runat="server" /></div>
-        <div class="form-row"><label>Final Date</label><asp:TextBox ID="txtFinalDate" runat="server" TextMode="Date" /></div>
+        <div class="form-row"><label>Final Date</label><asp:TextBox ID="txtFinalDate" runat="server" /></div>
         <div class="form-row"><label>Remarks</label><asp:TextBox ID="txtRemarks" runat="server" TextMode="MultiLine" /></div>
         <div class="form-row">
             <asp:Button ID="btnSave" runat="server" Text="Save" OnClick="btnSave_Click" />
