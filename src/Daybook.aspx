@@ -2,8 +2,8 @@
 <asp:Content ContentPlaceHolderID="MainContent" runat="server">
     <h2>Daybook</h2>
     <div class="card">
-        <div class="form-row"><label>From</label><asp:TextBox ID="txtFromDate" runat="server" TextMode="Date" />
-            To <asp:TextBox ID="txtToDate" runat="server" TextMode="Date" /></div>
+        <div class="form-row"><label>From</label><asp:TextBox ID="txtFromDate" runat="server" placeholder="yyyy-mm-dd" />
+            To <asp:TextBox ID="txtToDate" runat="server" placeholder="yyyy-mm-dd" /></div>
         <div class="form-row"><label>Party</label><asp:DropDownList ID="ddlParty" runat="server" /></div>
         <div class="form-row"><label>Product</label><asp:DropDownList ID="ddlProduct" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ddlProduct_SelectedIndexChanged" />
             Variety <asp:DropDownList ID="ddlVariety" runat="server" /></div>

@@ -3,8 +3,8 @@
     <h2>Party Ledger</h2>
     <div class="card">
         <div class="form-row"><label>Party</label><asp:DropDownList ID="ddlParty" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ddlParty_SelectedIndexChanged" /></div>
-        <div class="form-row"><label>From</label><asp:TextBox ID="txtFrom" runat="server" TextMode="Date" />
-            To <asp:TextBox ID="txtTo" runat="server" TextMode="Date" />
+        <div class="form-row"><label>From</label><asp:TextBox ID="txtFrom" runat="server" placeholder="yyyy-mm-dd" />
+            To <asp:TextBox ID="txtTo" runat="server" placeholder="yyyy-mm-dd" />
             <asp:Button ID="btnSearch" runat="server" Text="Search" OnClick="btnSearch_Click" /></div>
         <div class="form-row"><asp:CheckBox ID="chkShowHidden" runat="server" Text="Show hidden entries" AutoPostBack="true" OnCheckedChanged="chkShowHidden_CheckedChanged" /></div>
     </div>

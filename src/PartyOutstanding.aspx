@@ -3,8 +3,8 @@
     <h2>Party Outstanding</h2>
     <div class="card">
         <div class="form-row"><label>Party Name</label><asp:TextBox ID="txtSearch" runat="server" /></div>
-        <div class="form-row"><label>From</label><asp:TextBox ID="txtFromDate" runat="server" TextMode="Date" />
-            To <asp:TextBox ID="txtToDate" runat="server" TextMode="Date" /></div>
+        <div class="form-row"><label>From</label><asp:TextBox ID="txtFromDate" runat="server" placeholder="yyyy-mm-dd" />
+            To <asp:TextBox ID="txtToDate" runat="server" placeholder="yyyy-mm-dd" /></div>
         <div class="form-row"><asp:Button ID="btnSearch" runat="server" Text="Search" OnClick="btnSearch_Click" />
             <asp:Button ID="btnExcel" runat="server" Text="Export to Excel" OnClick="btnExcel_Click" /></div>
     </div>
