@@ -2,8 +2,8 @@ namespace RiceMillManagement.Tests;
 
 public class BackupTests
 {
-    /// <summary>The folder that stands for drive D: (scripts/start.sh sets it to the repo's .run/backup).</summary>
-    /// The repo root is found above the build output, or (when it is built elsewhere) above this source file.
+    /// <summary>The folder that stands for drive D: (scripts/start.sh sets it to the repo's .run/backup); the repo
+    /// root is found above the build output, or (when that is built elsewhere) above this source file.</summary>
     static string DriveD([System.Runtime.CompilerServices.CallerFilePath] string source = "")
     {
         foreach (string start in new[] { AppContext.BaseDirectory, Path.GetDirectoryName(source) })
