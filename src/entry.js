@@ -1,5 +1,5 @@
 // Derived fields of the truck entry forms (PurchaseEntry, SaleEntry), by the rules of
-// PurchaseEntryEdit.CalculateValues, with weights in kg. Elements are found by server ID.
+// PurchaseEntryEdit.CalculateValues (SaleEntry's final amount by its save's rule), with weights in kg. Elements are found by server ID.
 (function () {
 function el(id) { return document.querySelector('[id$="_' + id + '"],[id="' + id + '"]'); }
 function num(id) { var e = el(id); return e ? parseFloat(String(e.value).replace(/,/g, '')) || 0 : 0; }
@@ -57,7 +57,10 @@ window.calculateGlobalCharges = function () {
     var buy = num('txtBuyJootQty') * num('txtBuyJootRate') + num('txtBuyPlasticQty') * num('txtBuyPlasticRate');
     put('txtBuyBagsTotalAmt', buy.toFixed(2));
     var fin = amt - (ham + num('txtDharmkataAmt') - brok) - num('txtAdvance') + buy;
-    put('txtFinalAmount', fin > 0 ? rnd(fin).toFixed(2) : '0.00');
+    if (fin > 0) fin = rnd(fin);
+    if (/SaleEntry/i.test(location.pathname)) // SaleEntry's save works its final amount out again, thus
+        fin = amt - num('txtHamali') - num('txtDharmkataAmt') - num('txtMoistureAmt') - num('txtDiscountAmt') - num('txtAdvance') - num('txtBrokerageAmt') + buy;
+    put('txtFinalAmount', fin > 0 ? fin.toFixed(2) : '0.00');
 };
 
 window.triggerAutoWeightAllocation = function () {
@@ -68,6 +71,6 @@ window.triggerAutoWeightAllocation = function () {
 document.addEventListener('input', function (e) {
     var id = e.target.id || '';
     if (/(txtGridBags|txtAvgWeightPerBag)$/.test(id)) triggerAutoWeightAllocation();
-    else if (/(TotalBags|TruckGrossWeight|PartyType|JootBags|PlasticBags|Buy(Joot|Plastic)(Qty|Rate)|HamaliRate|Brokerage|Advance)$/.test(id)) calculateKantaDeduction();
+    else if (/(TotalBags|TruckGrossWeight|PartyType|JootBags|PlasticBags|Buy(Joot|Plastic)(Qty|Rate)|HamaliRate|Brokerage|Advance|MoistureAmt|DiscountAmt)$/.test(id)) calculateKantaDeduction();
 });
 })();
