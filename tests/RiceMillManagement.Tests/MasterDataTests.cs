@@ -1,19 +1,12 @@
-using System.Text.RegularExpressions;
-
 namespace RiceMillManagement.Tests;
 
 public class MasterDataTests
 {
-    // Clicks the link with the given text in a grid row (template LinkButtons post back with an empty argument,
-    // which WebForm.RowCommand cannot find), posting the row's edit boxes with the given values in their order.
-    static async Task<WebForm> Click(WebForm web, string grid, string rowText, string link, params string[] boxes)
+    // Clicks a grid row's link, posting the row's edit boxes with the given values in their order.
+    static Task<WebForm> Click(WebForm web, string grid, string rowText, string link, params string[] boxes)
     {
-        var row = web.GridRows(grid).First(r => r.TextContent.Contains(rowText));
-        var a = row.QuerySelectorAll("a").First(e => e.TextContent.Trim() == link);
-        var m = Regex.Match(a.GetAttribute("href"), @"__doPostBack\('([^']*)','([^']*)'\)");
-        var inputs = row.QuerySelectorAll("input[type=text]").ToList();
-        var fields = boxes.Select((v, i) => (inputs[i].GetAttribute("name"), v)).ToDictionary(f => f.Item1, f => f.Item2);
-        return await web.Post(fields, target: m.Groups[1].Value, argument: m.Groups[2].Value);
+        var inputs = web.GridRows(grid).First(r => r.TextContent.Contains(rowText)).QuerySelectorAll("input[type=text]").ToList();
+        return web.RowCommand(grid, rowText, link, boxes.Select((v, i) => (inputs[i].GetAttribute("name"), v)).ToDictionary(f => f.Item1, f => f.Item2));
     }
 
     static bool InGrid(WebForm web, string grid, string text) => web.GridRows(grid).Any(r => r.TextContent.Contains(text));

@@ -78,7 +78,7 @@ public class WebForm
 
     /// <summary>Posts back through a grid's command link or button whose postback argument, ID, text or
     /// name holds <paramref name="command"/> and which sits in the row that contains <paramref name="rowText"/>.</summary>
-    public async Task<WebForm> RowCommand(string gridId, string rowText, string command)
+    public async Task<WebForm> RowCommand(string gridId, string rowText, string command, Dictionary<string, string> fields = null)
     {
         var row = GridRows(gridId).FirstOrDefault(r => r.TextContent.Contains(rowText))
             ?? throw new Xunit.Sdk.XunitException($"no row with '{rowText}' in {gridId}:\n{Html}");
@@ -88,9 +88,9 @@ public class WebForm
             var m = Regex.Match(postBack, @"__doPostBack\('([^']*)','([^']*)'\)");
             bool named = (el.Id ?? "").Contains(command) || el.TextContent.Trim() == command;
             if (m.Success && (m.Groups[2].Value.Contains(command) || named))
-                return await Post(target: m.Groups[1].Value, argument: m.Groups[2].Value);
+                return await Post(fields, target: m.Groups[1].Value, argument: m.Groups[2].Value);
             if (el is IHtmlInputElement input && (input.Value == command || input.Name.EndsWith(command)))
-                return await Post(submit: input.Name);
+                return await Post(fields, submit: input.Name);
         }
         throw new Xunit.Sdk.XunitException($"no {command} command in the row '{rowText}' of {gridId}");
     }
