@@ -34,13 +34,16 @@ public class LoginTests
         string user = WebForm.Unique("op").Replace(" ", "");
         WebForm.Sql("INSERT INTO UserMaster (UserName, Password, FullName, UserRole) VALUES (@u, 'op123', 'Operator One', 'OPERATOR')", ("u", user));
 
+        string[] adminPages = ["ProductMaster.aspx", "VarietyMaster.aspx", "BrokerMaster.aspx", "GodwonMaster.aspx", "PartyMaster.aspx", "Backup.aspx"];
         var admin = await WebForm.LoggedIn();
         Assert.NotNull(admin.Element("divMaster"));
         Assert.NotNull(admin.Element("btnBackup"));
+        Assert.All(adminPages, page => Assert.Contains(page, admin.Html));
 
         var op = await WebForm.LoggedIn(user, "op123");
         Assert.Null(op.Element("divMaster"));
         Assert.Null(op.Element("btnBackup"));
+        Assert.All(adminPages, page => Assert.DoesNotContain(page, op.Html));
         Assert.Contains("PurchaseEntry.aspx", op.Html);
     }
 }
