@@ -73,7 +73,8 @@ static class Program
     }
 
     /// <summary>Creates the database when it is missing: the '+ (text, text)' operator for T-SQL string
-    /// concatenation, then the schema script, batch by batch (split at GO lines), through the translator.</summary>
+    /// concatenation, the case-insensitive collation of the character columns, then the schema script,
+    /// batch by batch (split at GO lines), through the translator.</summary>
     static void EnsureDatabase(string script)
     {
         using (var admin = OpenDatabase("postgres"))
@@ -89,6 +90,7 @@ static class Program
             using var db = OpenDatabase();
             Execute(db, "CREATE FUNCTION tsql_concat(text, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1 || $2'");
             Execute(db, "CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_concat)");
+            Execute(db, "CREATE COLLATION tsql_ci (provider = icu, locale = 'und-u-ks-level2', deterministic = false)");
             if (script == null) return;
             foreach (string batch in Regex.Split(script, @"^[ \t]*GO[ \t]*\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
                 foreach (var st in Translator.Translate(batch, null, new Dictionary<string, string>()))

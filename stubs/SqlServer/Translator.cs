@@ -133,11 +133,13 @@ static class Translator
         (@"\bSTUFF\s*\(\s*\(\s*SELECT\s+(?<sep>" + Lit + @")\s*\+\s*(?<expr>.+?)\s+FROM\s+(?<from>.+?)\s+FOR\s+XML\s+PATH\s*\(\s*" + Lit + @"\s*\)\s*\)\s*,\s*1\s*,\s*\d+\s*,\s*" + Lit + @"\s*\)", null),
         (@"\bISNULL\s*\(", "COALESCE("),
         (@"\bGETDATE\s*\(\s*\)", "LOCALTIMESTAMP"),
-        (@"\bLIKE\b", "ILIKE"),
+        // LIKE is refused on the case-insensitive collation (below): its left side takes the deterministic one
+        (@"\bLIKE\b", "COLLATE \"default\" ILIKE"),
         (@"\bCOUNT\s*\(\s*\*\s*\)", "CAST(COUNT(*) AS int)"),
         (@"(\bdbo|""dbo"")\s*\.\s*", ""),
-        // DDL types
+        // DDL types; character columns compare and sort as SQL_Latin1_General_CP1_CI_AS (tsql_ci, made with the database)
         (@"\bN?VARCHAR\s*\(\s*MAX\s*\)", "text"),
+        (@"\bNVARCHAR\s*(\(\s*\d+\s*\))", "varchar$1 COLLATE tsql_ci"),
         (@"\bNVARCHAR\b", "varchar"),
         (@"\bNCHAR\b", "char"),
         (@"\bNTEXT\b", "text"),

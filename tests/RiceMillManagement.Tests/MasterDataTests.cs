@@ -33,7 +33,7 @@ public class MasterDataTests
         Assert.Equal(name, web.Text("txtProduct"));
         await web.Post(new() { ["txtProduct"] = renamed }, submit: "btnSave");
         Assert.True(InGrid(web, "gvProduct", renamed));
-        Assert.Equal(1L, WebForm.Sql("SELECT COUNT(*) FROM ProductMaster WHERE ProductName LIKE @n", ("n", name + "%")));
+        Assert.Equal(1L, WebForm.Sql("SELECT COUNT(*) FROM ProductMaster WHERE ProductName COLLATE \"default\" LIKE @n", ("n", name + "%")));
 
         await web.RowCommand("gvProduct", renamed, "DeleteRow");
         Assert.Contains("Deleted Successfully", web.Alerts);
@@ -50,6 +50,8 @@ public class MasterDataTests
         string name = WebForm.Unique("Wheat");
         await AddProduct(web, name);
         await AddProduct(web, name);
+        Assert.Contains("Product already exists", web.Alerts);
+        await AddProduct(web, name.ToUpperInvariant());
         Assert.Contains("Product already exists", web.Alerts);
         Assert.Equal(1L, WebForm.Sql("SELECT COUNT(*) FROM ProductMaster WHERE ProductName = @n", ("n", name)));
     }
@@ -142,7 +144,7 @@ public class MasterDataTests
         Assert.Equal("Trader", web.Text("ddlType"));
         await web.Post(new() { ["txtPartyName"] = renamed, ["ddlType"] = "Society", ["txtNarration"] = "" }, submit: "btnSave");
         Assert.StartsWith($"{renamed}|Society|", Cells(web, "gvParty", name));
-        Assert.Equal(1L, WebForm.Sql("SELECT COUNT(*) FROM PartyMaster WHERE PartyName LIKE @n", ("n", name + "%")));
+        Assert.Equal(1L, WebForm.Sql("SELECT COUNT(*) FROM PartyMaster WHERE PartyName COLLATE \"default\" LIKE @n", ("n", name + "%")));
 
         await Click(web, "gvParty", renamed, "Delete");
         Assert.False(InGrid(web, "gvParty", name));
@@ -159,6 +161,8 @@ public class MasterDataTests
         string name = WebForm.Unique("Suresh");
         await web.Post(new() { ["txtPartyName"] = name }, submit: "btnSave");
         await web.Post(new() { ["txtPartyName"] = name, ["ddlType"] = "Farmer" }, submit: "btnSave");
+        Assert.Contains("Party Already Exists", web.Alerts);
+        await web.Post(new() { ["txtPartyName"] = name.ToUpperInvariant(), ["ddlType"] = "Farmer" }, submit: "btnSave");
         Assert.Contains("Party Already Exists", web.Alerts);
         Assert.Equal(1L, WebForm.Sql("SELECT COUNT(*) FROM PartyMaster WHERE PartyName = @n", ("n", name)));
     }
