@@ -130,6 +130,12 @@ namespace RiceMillManagement
 
         private void LoadDayBook()
         {
+            if (!DateTime.TryParse(txtFromDate.Text, out _) || !DateTime.TryParse(txtToDate.Text, out _))
+            {
+                System.Web.UI.ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('Please enter valid From and To dates');", true);
+                return;
+            }
+
             using (SqlConnection con = new SqlConnection(cs))
             {
                 string query = @"
@@ -146,7 +152,7 @@ namespace RiceMillManagement
                         (SELECT AVG(ISNULL(sub_pd.Rate,0)) FROM PurchaseDetails sub_pd WHERE sub_pd.ProductId = pd.ProductId) AS AvgPurchaseRate,
                         0 AS AvgSaleRate,
                         0 AS AmountIn,
-                        ISNULL(p.FinalAmount,0) AS AmountOut
+                        CASE WHEN ROW_NUMBER() OVER (PARTITION BY p.EntryId ORDER BY pd.DetailId) = 1 THEN ISNULL(p.FinalAmount,0) ELSE 0 END AS AmountOut
                     FROM PurchaseDetails pd
                     INNER JOIN PurchaseEntry p ON pd.EntryId = p.EntryId
                     LEFT JOIN PartyMaster pm ON pm.PartyId = p.PartyId
@@ -171,7 +177,7 @@ namespace RiceMillManagement
                         ISNULL(sd.Rate,0) AS Rate,
                         0 AS AvgPurchaseRate,
                         (SELECT AVG(ISNULL(sub_sd.Rate,0)) FROM SaleDetails sub_sd WHERE sub_sd.ProductId = sd.ProductId) AS AvgSaleRate,
-                        ISNULL(s.FinalAmount,0) AS AmountIn,
+                        CASE WHEN ROW_NUMBER() OVER (PARTITION BY s.EntryId ORDER BY sd.DetailId) = 1 THEN ISNULL(s.FinalAmount,0) ELSE 0 END AS AmountIn,
                         0 AS AmountOut
                     FROM SaleDetails sd
                     INNER JOIN SaleEntry s ON sd.EntryId = s.EntryId

@@ -30,7 +30,7 @@ namespace RiceMillManagement
                 txtTo.Text = DateTime.Now.ToString("yyyy-MM-dd");
 
                 // QueryString auto filter from All Parties page
-                if (Request.QueryString["PartyId"] != null)
+                if (Request.QueryString["PartyId"] != null && ddlParty.Items.FindByValue(Request.QueryString["PartyId"]) != null)
                 {
                     ddlParty.SelectedValue = Request.QueryString["PartyId"];
 
@@ -80,6 +80,12 @@ namespace RiceMillManagement
 
         private void LoadLedger(int partyId)
         {
+            if (!DateTime.TryParse(txtFrom.Text, out _) || !DateTime.TryParse(txtTo.Text, out _))
+            {
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('Please enter valid From and To dates');", true);
+                return;
+            }
+
             using (SqlConnection con = new SqlConnection(cs))
             {
                 string query = @"

@@ -209,6 +209,7 @@ FROM
                 FROM PurchaseEntry
                 WHERE PartyId = P.PartyId
                 AND ISNULL(IsHidden,0)=0
+                AND CAST(EntryDate AS DATE) BETWEEN @FromDate AND @ToDate
             ),0
         )
 
@@ -221,6 +222,7 @@ FROM
                 FROM SaleEntry
                 WHERE PartyId = P.PartyId
                 AND ISNULL(IsHidden,0)=0
+                AND CAST(EntryDate AS DATE) BETWEEN @FromDate AND @ToDate
             ),0
         )
 
@@ -234,6 +236,7 @@ FROM
                 WHERE PartyId = P.PartyId
                 AND TransactionType='RECEIVE'
                 AND ISNULL(IsHidden,0)=0
+                AND CAST(TransactionDate AS DATE) BETWEEN @FromDate AND @ToDate
             ),0
         )
 
@@ -247,6 +250,7 @@ FROM
                 WHERE PartyId = P.PartyId
                 AND TransactionType='PAY'
                 AND ISNULL(IsHidden,0)=0
+                AND CAST(TransactionDate AS DATE) BETWEEN @FromDate AND @ToDate
             ),0
         )
 
@@ -264,6 +268,12 @@ ORDER BY PartyName";
                     "@PartyName",
                     txtSearch.Text.Trim()
                 );
+
+                // the period the user asked for; an empty box leaves that end open
+                da.SelectCommand.Parameters.AddWithValue("@FromDate",
+                    DateTime.TryParse(txtFromDate.Text, out DateTime fromDate) ? fromDate : new DateTime(1900, 1, 1));
+                da.SelectCommand.Parameters.AddWithValue("@ToDate",
+                    DateTime.TryParse(txtToDate.Text, out DateTime toDate) ? toDate : new DateTime(9999, 12, 31));
 
                 DataTable dt = new DataTable();
 

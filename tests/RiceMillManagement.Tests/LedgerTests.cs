@@ -46,6 +46,9 @@ public class LedgerTests
         Assert.Equal("3", web.Text("lblTotalTxn"));
         Assert.Equal("100.00 Dr", web.Text("lblFilterBalance"));
         Assert.Equal("100.00 Dr", web.Text("lblOverallBalance"));
+
+        await web.Post(new() { ["txtFrom"] = "" }, submit: "btnSearch");
+        Assert.Contains("Please enter valid From and To dates", web.Alerts);
     }
 
     [Fact]
@@ -96,6 +99,9 @@ public class LedgerTests
         Assert.Equal("2", web.Text("lblPartyCount"));
         Assert.Equal(750m, decimal.Parse(web.Text("lblTotalLena")));
         Assert.Equal(300m, decimal.Parse(web.Text("lblTotalDena")));
+
+        await web.Post(new() { ["txtFromDate"] = Day(2), ["txtToDate"] = Day(0) }, submit: "btnSearch"); // the purchase 3 days ago falls outside
+        Assert.Equal(new[] { tag + " A", "250.00", "0.00" }, web.GridRows("gvOutstanding")[0].QuerySelectorAll("td").Select(c => c.TextContent.Trim()));
 
         await web.Post(submit: "btnExcel");
         Assert.Contains("<table", web.Html);
@@ -148,8 +154,9 @@ public class LedgerTests
         foreach (var (entry, rate, amount) in new[] { ("Purchase", 2000m, 4000m), ("Sale", 2600m, 5200m) })
         {
             int id = Entry(entry + "Entry", party, 0, amount);
-            WebForm.Sql($"INSERT INTO {entry}Details (EntryId, ProductId, VarietyId, NoOfBags, Weight, Rate) VALUES (@e, @p, @v, 4, 2, @r)",
-                ("e", id), ("p", product), ("v", varietyId), ("r", rate));
+            for (int line = 0; line < 2; line++) // the entry's amount counts once, not once a detail line
+                WebForm.Sql($"INSERT INTO {entry}Details (EntryId, ProductId, VarietyId, NoOfBags, Weight, Rate) VALUES (@e, @p, @v, 4, 2, @r)",
+                    ("e", id), ("p", product), ("v", varietyId), ("r", rate));
         }
         Txn(party, 0, "RECEIVE", 500);
         Txn(party, 0, "PAY", 200);
@@ -161,14 +168,17 @@ public class LedgerTests
         Assert.Contains(web.GridRows("gvDayBook"), r => r.TextContent.Contains(other));
 
         await web.Post(new() { ["ddlParty"] = party.ToString() }, submit: "btnSearch");
-        Assert.Equal(4, web.GridRows("gvDayBook").Count);
+        Assert.Equal(6, web.GridRows("gvDayBook").Count);
         Assert.Equal(new[] { "5,700.00", "4,200.00", "1,500.00", "2,000.00", "2,600.00", "600.00" },
             new[] { "lblReceipt", "lblPayment", "lblBalance", "lblPurchaseAvg", "lblSaleAvg", "lblMargin" }.Select(web.Text));
 
         await web.Post(new() { ["ddlProduct"] = product.ToString() }, target: "ddlProduct");
         Assert.Contains(variety, web.Options("ddlVariety"));
         await web.Post(new() { ["ddlVariety"] = varietyId.ToString() }, submit: "btnSearch");
-        Assert.Equal(2, web.GridRows("gvDayBook").Count);
+        Assert.Equal(4, web.GridRows("gvDayBook").Count);
         Assert.Equal("2,000.00", web.Text("lblPurchaseAvg"));
+
+        await web.Post(new() { ["txtFromDate"] = "" }, submit: "btnSearch");
+        Assert.Contains("Please enter valid From and To dates", web.Alerts);
     }
 }
