@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Configuration;
+using System.Web;
 using System.Web.UI;
 
 namespace RiceMillManagement
@@ -241,7 +242,7 @@ VALUES
                     this,
                     GetType(),
                     "msg",
-                    "alert('" + ex.Message.Replace("'", "") + "');",
+                    "alert('" + HttpUtility.JavaScriptStringEncode(ex.Message) + "');",
                     true
                 );
             }

@@ -46,12 +46,13 @@ namespace RiceMillManagement
             {
                 con.Open();
 
-                SqlCommand chk = new SqlCommand("SELECT COUNT(*) FROM ProductMaster WHERE ProductName=@name AND IsActive=1", con);
+                SqlCommand chk = new SqlCommand("SELECT COUNT(*) FROM ProductMaster WHERE ProductName=@name AND IsActive=1 AND ProductId<>@id", con);
                 chk.Parameters.AddWithValue("@name", productName);
+                chk.Parameters.AddWithValue("@id", string.IsNullOrEmpty(hfProductId.Value) ? "0" : hfProductId.Value);
 
                 int count = Convert.ToInt32(chk.ExecuteScalar());
 
-                if (count > 0 && string.IsNullOrEmpty(hfProductId.Value))
+                if (count > 0)
                 {
                     ShowMsg("Product already exists");
                     return;

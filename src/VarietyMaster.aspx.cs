@@ -90,6 +90,7 @@ WHERE v.IsActive=1", con);
                 cmd.ExecuteNonQuery();
             }
 
+            hfVarietyId.Value = "";
             LoadVariety();
         }
 

@@ -71,6 +71,9 @@ public class MasterDataTests
         Assert.Equal(web.OptionValue("ddlProduct", product), web.Text("ddlProduct"));
         await web.Post(new() { ["txtVariety"] = renamed }, submit: "btnSave");
         Assert.True(InGrid(web, "gvVariety", renamed));
+        string next = WebForm.Unique("Mahamaya"); // the next save after an edit adds a new variety
+        await web.Post(new() { ["txtVariety"] = next }, submit: "btnSave");
+        Assert.True(InGrid(web, "gvVariety", renamed) && InGrid(web, "gvVariety", next));
 
         await Click(web, "gvVariety", renamed, "Delete");
         Assert.False(InGrid(web, "gvVariety", variety));
