@@ -268,8 +268,6 @@ WHERE TransactionId=@Id", con);
 
                     cmd.Parameters.AddWithValue(
                     "@Id", id);
-                    hfEditId.Value = id.ToString();
-                    btnSave.Text = "✏ Update Payment";
 
                     con.Open();
 
@@ -278,6 +276,9 @@ WHERE TransactionId=@Id", con);
 
                     if (dr.Read())
                     {
+                        hfEditId.Value = id.ToString();
+                        btnSave.Text = "✏ Update Payment";
+
                         txtDate.Text =
                         Convert.ToDateTime(
                         dr["TransactionDate"])

@@ -5,6 +5,8 @@ using System.Data.SqlClient;
 
 using System.Configuration;
 
+using System.Web;
+
 using System.Web.UI.WebControls;
 
 namespace RiceMillManagement
@@ -29,6 +31,12 @@ namespace RiceMillManagement
             object sender,
             EventArgs e)
         {
+            if (Session["UserName"] == null)
+            {
+                Response.Redirect("Login.aspx");
+                return;
+            }
+
             if (!IsPostBack)
             {
                 LoadSlip();
@@ -79,8 +87,8 @@ WHERE PT.TransactionId=@Id";
                         .ToString("dd-MM-yyyy");
 
                     lblParty.Text =
-                        dr["PartyName"]
-                        .ToString();
+                        HttpUtility.HtmlEncode(dr["PartyName"]
+                        .ToString());
 
                     lblAmount.Text =
                         Convert.ToDecimal(
@@ -92,8 +100,8 @@ WHERE PT.TransactionId=@Id";
                         .ToString();
 
                     lblRemarks.Text =
-                        dr["Remarks"]
-                        .ToString();
+                        HttpUtility.HtmlEncode(dr["Remarks"]
+                        .ToString());
 
                     lblPrintedBy.Text =
                         Session["UserName"]

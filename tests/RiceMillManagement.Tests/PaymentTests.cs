@@ -78,6 +78,8 @@ public class PaymentTests
         var web = await WebForm.LoggedIn();
         string party = await NewParty(web), remarks = WebForm.Unique("slip");
         int id = await Save(web, "PaymentPay.aspx", party, remarks);
+        var visitor = await new WebForm().Get($"PaymentSlip.aspx?id={id}");
+        Assert.EndsWith("Login.aspx", visitor.Url);
         var slip = await WebForm.LoggedIn();
         await slip.Get($"PaymentSlip.aspx?id={id}");
         Assert.Equal("ORIGINAL", slip.Text("lblCopyType"));
