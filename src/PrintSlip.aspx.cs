@@ -86,11 +86,11 @@ namespace RiceMillManagement
                 {
                     lblSlipNo.Text = dr["EntryId"].ToString();
                     lblDate.Text = dr["EntryDate"] == DBNull.Value ? "-" : Convert.ToDateTime(dr["EntryDate"]).ToString("dd-MM-yyyy");
-                    lblParty.Text = dr["PartyName"].ToString();
+                    lblParty.Text = HttpUtility.HtmlEncode(dr["PartyName"].ToString());
                     lblType.Text = dr["PartyType"] == DBNull.Value ? "-" : dr["PartyType"].ToString();
-                    lblBroker.Text = dr["BrokerName"].ToString();
-                    lblVehicle.Text = dr["VehicleNo"].ToString();
-                    lblRTS.Text = dr["RTSNo"].ToString();
+                    lblBroker.Text = HttpUtility.HtmlEncode(dr["BrokerName"].ToString());
+                    lblVehicle.Text = HttpUtility.HtmlEncode(dr["VehicleNo"].ToString());
+                    lblRTS.Text = HttpUtility.HtmlEncode(dr["RTSNo"].ToString());
 
                     int totalBags = (dr["TotalBags"] != DBNull.Value) ? Convert.ToInt32(dr["TotalBags"]) : 350;
                     lblTotalBags.Text = totalBags.ToString();
@@ -175,7 +175,7 @@ namespace RiceMillManagement
                     decimal buyBagsAmt = (dr["BuyBagsTotalAmt"] != DBNull.Value) ? Convert.ToDecimal(dr["BuyBagsTotalAmt"]) : 0m;
                     lblBuyBagsAmt.Text = buyBagsAmt.ToString("N0");
 
-                    lblNote.Text = dr["Note"].ToString();
+                    lblNote.Text = HttpUtility.HtmlEncode(dr["Note"].ToString());
 
                     decimal finalAmt = (dr["FinalAmount"] != DBNull.Value) ? Convert.ToDecimal(dr["FinalAmount"]) : 0m;
                     if (finalAmt == 0 || finalAmt == gross)

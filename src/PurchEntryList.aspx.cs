@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
@@ -116,6 +117,12 @@ namespace RiceMillManagement
         // ==========================
         void LoadData()
         {
+            if (!DateTime.TryParse(txtFromDate.Text, out _) || !DateTime.TryParse(txtToDate.Text, out _))
+            {
+                ShowMsg("Please enter valid From and To dates");
+                return;
+            }
+
             using (SqlConnection con = new SqlConnection(cs))
             {
                 string query = @"
@@ -135,8 +142,8 @@ namespace RiceMillManagement
 
                 string finalQuery = @"
             SELECT main.*, 
-                   ISNULL(STUFF((SELECT ', ' + pm.ProductName FROM PurchaseDetails pd INNER JOIN ProductMaster pm ON pd.ProductId = pm.ProductId WHERE pd.EntryId = main.EntryId GROUP BY pm.ProductName FOR XML PATH('')), 1, 2, ''), '-') AS ProductName,
-                   ISNULL(STUFF((SELECT ', ' + vm.VarietyName FROM PurchaseDetails pd INNER JOIN VarietyMaster vm ON pd.VarietyId = vm.VarietyId WHERE pd.EntryId = main.EntryId GROUP BY vm.VarietyName FOR XML PATH('')), 1, 2, ''), '-') AS VarietyName
+                   ISNULL(STUFF((SELECT ', ' + pm.ProductName FROM PurchaseDetails pd INNER JOIN ProductMaster pm ON pd.ProductId = pm.ProductId WHERE pd.EntryId = main.EntryId GROUP BY pm.ProductName FOR XML PATH(''), TYPE).value('.', 'NVARCHAR(MAX)'), 1, 2, ''), '-') AS ProductName,
+                   ISNULL(STUFF((SELECT ', ' + vm.VarietyName FROM PurchaseDetails pd INNER JOIN VarietyMaster vm ON pd.VarietyId = vm.VarietyId WHERE pd.EntryId = main.EntryId GROUP BY vm.VarietyName FOR XML PATH(''), TYPE).value('.', 'NVARCHAR(MAX)'), 1, 2, ''), '-') AS VarietyName
             FROM (" + query + @") main 
             WHERE 1=1";
 
@@ -295,7 +302,7 @@ namespace RiceMillManagement
                 }
                 catch (Exception ex)
                 {
-                    tx.Rollback();
+                    if (tx.Connection != null) tx.Rollback(); // not after a commit
                     ShowMsg("Delete Transaction Blocked: " + ex.Message);
                 }
             }
@@ -303,7 +310,7 @@ namespace RiceMillManagement
 
         void ShowMsg(string msg)
         {
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('" + msg.Replace("'", "") + "');", true);
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('" + HttpUtility.JavaScriptStringEncode(msg) + "');", true);
         }
     }
 }

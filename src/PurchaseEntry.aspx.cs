@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
@@ -48,7 +49,7 @@ namespace RiceMillManagement
         // 🔥 Allocate Correct Weight from Top Inputs
         protected void lnkAddProduct_Click(object sender, EventArgs e)
         {
-            if (ddlProduct.SelectedValue == "0" || string.IsNullOrEmpty(txtGridBags.Text) || string.IsNullOrEmpty(txtGridWeight.Text) || txtGridWeight.Text == "0.00")
+            if (ddlProduct.SelectedValue == "0" || !int.TryParse(txtGridBags.Text, out _) || string.IsNullOrEmpty(txtGridWeight.Text) || txtGridWeight.Text == "0.00")
             {
                 ShowMsg("Please allocate bags validation details correctly first boss!");
                 return;
@@ -131,6 +132,12 @@ namespace RiceMillManagement
             if (totalBagsEntered != gridBagsSum)
             {
                 ShowMsg("Error: Total loaded bags (" + gridBagsSum + ") does not match Kanta entry bags (" + totalBagsEntered + ") boss!");
+                return;
+            }
+
+            if (ddlParty.SelectedValue == "0")
+            {
+                ShowMsg("Please select Party boss!");
                 return;
             }
 
@@ -332,7 +339,7 @@ namespace RiceMillManagement
                 this,
                 this.GetType(),
                 "msg",
-                "alert('" + msg.Replace("'", "") + "');",
+                "alert('" + HttpUtility.JavaScriptStringEncode(msg) + "');",
                 true);
         }
     }

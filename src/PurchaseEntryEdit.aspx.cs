@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 using System.Web.UI;
 using System.Data.SqlClient;
 using System.Configuration;
@@ -53,7 +54,7 @@ namespace RiceMillManagement
         private decimal ParseDesiWeightToDecimal(string inputText)
         {
             if (string.IsNullOrEmpty(inputText)) return 0;
-            string clean = inputText.Replace("-", "=");
+            string clean = inputText.StartsWith("-") ? inputText : inputText.Replace("-", "="); // a leading minus is a sign
             if (clean.Contains("="))
             {
                 string[] parts = clean.Split('=');
@@ -162,6 +163,12 @@ namespace RiceMillManagement
         // =======================
         protected void lnkAddProduct_Click(object sender, EventArgs e)
         {
+            if (!int.TryParse(txtGridBags.Text, out _) || !decimal.TryParse(txtGridRate.Text, out _))
+            {
+                ShowMsg("Please allocate bags validation details correctly first boss!");
+                return;
+            }
+
             DataTable dt = (DataTable)ViewState["ProductItems"];
             int rowid = dt.Rows.Count + 1;
 
@@ -328,7 +335,7 @@ namespace RiceMillManagement
                 UPDATE PurchaseEntry SET 
                     EntryDate=@EntryDate, PartyId=@PartyId, BrokerId=@BrokerId, RTSNo=@RTSNo, VehicleNo=@VehicleNo, GodownId=@GodownId,
                     TotalBags=@TotalBags, JootBags=@JootBags, PlasticBags=@PlasticBags, BardanaKg=@BardanaKg, DharmkataDeduction=@DharmkataDeduction,
-                    GrossAmount=@GrossAmount, NetAmount=@NetAmount, MoistureAmount=@MoistureAmount, HamaliRate=@HamaliRate, HamaliAmount=@HamaliAmount,
+                    GrossAmount=@GrossAmount, NetAmount=@NetAmount, Moisture=@Moisture, MoistureAmount=@MoistureAmount, DiscountPercent=@DiscountPercent, DiscountAmount=@DiscountAmount, HamaliRate=@HamaliRate, HamaliAmount=@HamaliAmount,
                     Brokerage=@Brokerage, BrokerageAmount=@BrokerageAmount, DharmkataAmount=@DharmkataAmount, AdvancePayment=@AdvancePayment, 
                     FinalAmount=@FinalAmount, Note=@Note, GrossWeight=@GrossWeight, NetWeight=@NetWeight, PartyType=@PartyType, 
                     BardanaStatus=@BardanaStatus, BuyJootQty=@BuyJootQty, BuyJootRate=@BuyJootRate, BuyPlasticQty=@BuyPlasticQty, 
@@ -349,6 +356,7 @@ namespace RiceMillManagement
                     cmd.Parameters.AddWithValue("@DharmkataDeduction", string.IsNullOrEmpty(txtDharmkata.Text) ? 0 : Convert.ToDecimal(txtDharmkata.Text));
                     cmd.Parameters.AddWithValue("@GrossAmount", string.IsNullOrEmpty(txtGrossAmount.Text) ? 0 : Convert.ToDecimal(txtGrossAmount.Text));
                     cmd.Parameters.AddWithValue("@NetAmount", string.IsNullOrEmpty(txtNetAmount.Text) ? 0 : Convert.ToDecimal(txtNetAmount.Text));
+                    cmd.Parameters.AddWithValue("@Moisture", string.IsNullOrEmpty(txtMoisture.Text) ? 0 : Convert.ToDecimal(txtMoisture.Text));
                     cmd.Parameters.AddWithValue("@MoistureAmount", string.IsNullOrEmpty(txtMoistureAmt.Text) ? 0 : Convert.ToDecimal(txtMoistureAmt.Text));
                     cmd.Parameters.AddWithValue("@HamaliRate", string.IsNullOrEmpty(txtHamaliRate.Text) ? 0 : Convert.ToDecimal(txtHamaliRate.Text));
                     cmd.Parameters.AddWithValue("@HamaliAmount", string.IsNullOrEmpty(txtHamali.Text) ? 0 : Convert.ToDecimal(txtHamali.Text));
@@ -551,7 +559,7 @@ namespace RiceMillManagement
 
         private void ShowMsg(string msg)
         {
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('" + msg.Replace("'", "") + "');", true);
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('" + HttpUtility.JavaScriptStringEncode(msg) + "');", true);
         }
     }
 }

@@ -44,6 +44,7 @@ public class PurchaseTests
     public async Task SavedTruckOpensSlipWithPartyBagsAndAmounts()
     {
         var (web, party, _, id) = await SavedTruck();
+        WebForm.Sql("UPDATE PurchaseEntry SET Note = 'Unload at <Gate 2>' WHERE EntryId = @id", ("id", id)); // stored text, shown as text
         await web.Get("PrintSlip.aspx?id=" + id);
         Assert.Equal(party, web.Text("lblParty"));
         Assert.Equal("100", web.Text("lblTotalBags"));
@@ -52,15 +53,20 @@ public class PurchaseTests
         Assert.Equal(new[] { "60", "40" }, web.GridRows("gvPrint").Select(r => r.Children[1].TextContent));
         Assert.Equal("94,200", web.Text("lblGross"));
         Assert.Equal("93,877", web.Text("lblFinalAmount"));
+        Assert.Equal("Unload at <Gate 2>", web.Text("lblNote"));
     }
 
     [Fact]
     public async Task BagsNotAddingUpToKantaBagsAreRefused()
     {
-        var (web, _, _) = await TwoProductTruck();
+        var (web, _, p2) = await TwoProductTruck();
         await web.Post(new() { ["txtTotalBags"] = "90" }, submit: "btnSaveEntry");
         Assert.Contains("Error: Total loaded bags (100) does not match Kanta entry bags (90) boss!", web.Alerts);
         Assert.Empty(web.Opened);
+
+        await web.Post(new() { ["ddlProduct"] = web.OptionValue("ddlProduct", p2), ["txtGridBags"] = "12.5", ["txtGridWeight"] = "600" }, submit: "btnAddProduct");
+        Assert.Contains("Please allocate bags validation details correctly first boss!", web.Alerts);
+        Assert.Equal(2, web.GridRows("gvProducts").Count);
     }
 
     [Fact]
@@ -76,6 +82,8 @@ public class PurchaseTests
         Assert.Contains(web.GridRows("gvList"), r => r.TextContent.Contains(party));
         await web.Post(new() { ["txtFromDate"] = yesterday, ["txtToDate"] = yesterday }, submit: "btnSearch");
         Assert.DoesNotContain(web.GridRows("gvList"), r => r.TextContent.Contains(party));
+        await web.Post(new() { ["txtFromDate"] = "" }, submit: "btnSearch");
+        Assert.Contains("Please enter valid From and To dates", web.Alerts);
 
         await web.Post(new() { ["txtSearch"] = party, ["txtFromDate"] = today, ["txtToDate"] = today }, submit: "btnSearch");
         await web.RowCommand("gvList", party, "Print");
@@ -96,12 +104,17 @@ public class PurchaseTests
         await web.Post(new() { ["ddlProduct"] = web.OptionValue("ddlProduct", p2) }, target: "ddlProduct");
         await web.Post(new() { ["txtGridBags"] = "40", ["txtGridWeight"] = "19=00", ["txtGridRate"] = "2100" }, submit: "btnAddProduct");
         Assert.Equal("99900.00", web.Text("txtGrossAmount"));
-        await web.Post(submit: "btnUpdate");
+        await web.Post(new() { ["txtMoisture"] = "2", ["txtDiscountPer"] = "1", ["txtDiscountAmt"] = "999" }, submit: "btnUpdate");
 
         Assert.EndsWith("PurchEntryList.aspx", web.Url);
+        Assert.Equal(1001m, WebForm.Sql("SELECT Moisture + DiscountAmount FROM PurchaseEntry WHERE EntryId=@id", ("id", id)));
         await web.Post(new() { ["txtSearch"] = party }, submit: "btnSearch");
         Assert.Contains("99577.00", Assert.Single(web.GridRows("gvList")).TextContent); // 99900 - hamali 400 - dharmkata 70 + brokerage 146.70
         Assert.Equal(2100m, WebForm.Sql("SELECT Rate FROM PurchaseDetails WHERE EntryId=@id AND Product=@p", ("id", id), ("p", p2)));
+
+        await web.Get("PurchaseEntryEdit.aspx?id=" + id); // no gross weight: the deductions leave a negative final weight
+        await web.Post(new() { ["txtTruckGrossWeight"] = "", ["ddlProduct"] = web.OptionValue("ddlProduct", p2) }, target: "ddlProduct");
+        Assert.Equal("-1.30", web.Text("txtFinalWeight"));
     }
 
     [Fact]
