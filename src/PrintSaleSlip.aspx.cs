@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Configuration;
+using System.Web;
 using System.Web.UI;
 
 namespace RiceMillManagement
@@ -86,7 +87,7 @@ namespace RiceMillManagement
                 SqlCommand cmd2 = new SqlCommand(@"
                     SELECT e.*, 
                            ISNULL(p.PartyName, 'Direct Cash/Trader') AS PartyName, 
-                           ISNULL(e.PartyType, '-') AS PartyType, 
+                           ISNULL(e.PartyType, '-') AS PartyTypeName, 
                            ISNULL(b.BrokerName, '-') AS BrokerName
                     FROM SaleEntry e
                     LEFT JOIN PartyMaster p ON e.PartyId = p.PartyId
@@ -99,11 +100,11 @@ namespace RiceMillManagement
                 {
                     lblSlipNo.Text = dr["EntryId"].ToString();
                     lblDate.Text = dr["EntryDate"] == DBNull.Value ? "-" : Convert.ToDateTime(dr["EntryDate"]).ToString("dd-MM-yyyy");
-                    lblParty.Text = dr["PartyName"].ToString();
-                    lblType.Text = dr["PartyType"].ToString();
-                    lblBroker.Text = dr["BrokerName"].ToString();
-                    lblVehicle.Text = dr["VehicleNo"]?.ToString() ?? "-";
-                    lblRTS.Text = dr["RTSNo"]?.ToString() ?? "-";
+                    lblParty.Text = HttpUtility.HtmlEncode(dr["PartyName"].ToString());
+                    lblType.Text = dr["PartyTypeName"].ToString();
+                    lblBroker.Text = HttpUtility.HtmlEncode(dr["BrokerName"].ToString());
+                    lblVehicle.Text = dr["VehicleNo"] == DBNull.Value ? "-" : HttpUtility.HtmlEncode(dr["VehicleNo"].ToString());
+                    lblRTS.Text = dr["RTSNo"] == DBNull.Value ? "-" : HttpUtility.HtmlEncode(dr["RTSNo"].ToString());
 
                     int totalBags = (dr["TotalBags"] != DBNull.Value) ? Convert.ToInt32(dr["TotalBags"]) : 0;
                     lblTotalBags.Text = totalBags.ToString();
@@ -120,9 +121,9 @@ namespace RiceMillManagement
                     if (weight == 0) weight = totalWeight;
                     lblNetWeight.Text = ConvertDecimalToDesiFormat(weight);
 
-                    lblJootBags.Text = dr["JootBags"]?.ToString() ?? "0";
-                    lblPlasticBags.Text = dr["PlasticBags"]?.ToString() ?? "0";
-                    string bardanaStatus = dr["BardanaStatus"]?.ToString() ?? "SALE";
+                    lblJootBags.Text = dr["JootBags"] == DBNull.Value ? "0" : dr["JootBags"].ToString();
+                    lblPlasticBags.Text = dr["PlasticBags"] == DBNull.Value ? "0" : dr["PlasticBags"].ToString();
+                    string bardanaStatus = dr["BardanaStatus"] == DBNull.Value ? "SALE" : dr["BardanaStatus"].ToString();
                     lblStatus.Text = bardanaStatus;
 
                     lblRate.Text = "Multi-Product Summary";
@@ -173,7 +174,7 @@ namespace RiceMillManagement
                         finalAmt = gross - hAmt - dharmkataAmt - mAmt - discount - advance - brokerageAmt + buyBagsAmt;
                     }
                     lblFinalAmount.Text = finalAmt > 0 ? Math.Round(finalAmt, 0).ToString("N0") : "0";
-                    lblNote.Text = dr["Note"]?.ToString() ?? "-";
+                    lblNote.Text = dr["Note"] == DBNull.Value ? "-" : HttpUtility.HtmlEncode(dr["Note"].ToString());
                 }
                 dr.Close();
             }

@@ -14,7 +14,7 @@
             document.querySelectorAll('[id$="_gvProducts"] td.amt').forEach(function (c) { sub += parseFloat(c.textContent) || 0; });
             var ham = v('txtTotalBags', 0) * v('txtHamaliRate', 4), brk = gross * v('txtBrokerage', 3);
             var buy = v('txtBuyJootQty', 0) * v('txtBuyJootRate', 0) + v('txtBuyPlasticQty', 0) * v('txtBuyPlasticRate', 0);
-            var fin = sub - (ham + kata - brk) - v('txtAdvance', 0) + buy;
+            var fin = sub - (ham + kata - brk) - v('txtAdvance', 0) - v('txtDiscountAmt', 0) + buy;
             put('txtBardanaDed', 0); put('txtDharmkata', 0); put('txtDharmkataAmt', kata); put('txtFinalWeight', gross);
             f('lblTotalDeductionKg').textContent = 'Total Weight Deduction: 0.00 Kg (Gross Weight Is Main)';
             put('txtGrossAmount', r(sub)); put('txtNetAmount', r(sub)); put('txtHamali', r(ham));

@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Linq;
@@ -190,13 +191,13 @@ namespace RiceMillManagement
 
         protected void lnkAddProduct_Click(object sender, EventArgs e)
         {
-            if (ddlProduct.SelectedValue == "0" || string.IsNullOrEmpty(txtGridBags.Text.Trim()) || string.IsNullOrEmpty(txtGridWeight.Text.Trim())) return;
+            if (ddlProduct.SelectedValue == "0" || !int.TryParse(txtGridBags.Text, out _) || string.IsNullOrEmpty(txtGridWeight.Text.Trim())) return;
 
             DataTable dt = (DataTable)ViewState["ProductItems"];
             int newRowId = dt.Rows.Count + 1;
 
             decimal rowWeight = ParseDesiWeightToDecimal(txtGridWeight.Text);
-            decimal rowRate = Convert.ToDecimal(txtGridRate.Text);
+            decimal rowRate = decimal.TryParse(txtGridRate.Text, out decimal rr) ? rr : 0;
             decimal computedTotalAmount = rowWeight * rowRate;
 
             dt.Rows.Add(
@@ -295,7 +296,8 @@ namespace RiceMillManagement
 
             // Final Net
             decimal advCalc = decimal.TryParse(txtAdvance.Text, out decimal adv) ? adv : 0;
-            decimal calculatedFinalAmt = rawProductsSubTotal - (hamaliCalcTotal + dharmkataAmountCalc - brkCalcTotal) - advCalc + buyTotal;
+            decimal discCalc = decimal.TryParse(txtDiscountAmt.Text, out decimal disc) ? disc : 0;
+            decimal calculatedFinalAmt = rawProductsSubTotal - (hamaliCalcTotal + dharmkataAmountCalc - brkCalcTotal) - advCalc - discCalc + buyTotal;
             txtFinalAmount.Text = calculatedFinalAmt > 0 ? Math.Round(calculatedFinalAmt, 0).ToString("0.00") : "0.00";
         }
 
@@ -474,7 +476,7 @@ namespace RiceMillManagement
                 catch (Exception ex)
                 {
                     trans.Rollback();
-                    string safeMsg = ex.Message.Replace("'", "\\'").Replace("\r", "").Replace("\n", " ");
+                    string safeMsg = HttpUtility.JavaScriptStringEncode(ex.Message);
                     Response.Write("<script>alert('CRITICAL EDIT ERROR: " + safeMsg + "');</script>");
                     Response.Flush();
                 }

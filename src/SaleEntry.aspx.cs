@@ -78,7 +78,7 @@ namespace RiceMillManagement
 
         protected void lnkAddProduct_Click(object sender, EventArgs e)
         {
-            if (ddlProduct.SelectedValue == "0" || string.IsNullOrEmpty(txtGridBags.Text.Trim()) || string.IsNullOrEmpty(txtGridWeight.Text.Trim()) || txtGridWeight.Text.Trim() == "0.00")
+            if (ddlProduct.SelectedValue == "0" || !int.TryParse(txtGridBags.Text, out _) || string.IsNullOrEmpty(txtGridWeight.Text.Trim()) || txtGridWeight.Text.Trim() == "0.00")
             {
                 ShowMsg("Please allocate bags validation details correctly first boss!");
                 return;
@@ -371,7 +371,7 @@ namespace RiceMillManagement
 
         private void ShowMsg(string msg)
         {
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('" + msg.Replace("'", "") + "')", true);
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('" + HttpUtility.JavaScriptStringEncode(msg) + "')", true);
         }
     }
 }

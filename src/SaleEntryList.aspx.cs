@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Configuration;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
@@ -56,8 +57,8 @@ namespace RiceMillManagement
 
                 string finalQuery = @"
                     SELECT main.*, 
-                           ISNULL(STUFF((SELECT ', ' + pm.ProductName FROM SaleDetails sd INNER JOIN ProductMaster pm ON sd.ProductId = pm.ProductId WHERE sd.EntryId = main.EntryId GROUP BY pm.ProductName FOR XML PATH('')), 1, 2, ''), '-') AS ProductName,
-                           ISNULL(STUFF((SELECT ', ' + vm.VarietyName FROM SaleDetails sd INNER JOIN VarietyMaster vm ON sd.VarietyId = vm.VarietyId WHERE sd.EntryId = main.EntryId GROUP BY vm.VarietyName FOR XML PATH('')), 1, 2, ''), '-') AS VarietyName
+                           ISNULL(STUFF((SELECT ', ' + pm.ProductName FROM SaleDetails sd INNER JOIN ProductMaster pm ON sd.ProductId = pm.ProductId WHERE sd.EntryId = main.EntryId GROUP BY pm.ProductName FOR XML PATH(''), TYPE).value('.', 'NVARCHAR(MAX)'), 1, 2, ''), '-') AS ProductName,
+                           ISNULL(STUFF((SELECT ', ' + vm.VarietyName FROM SaleDetails sd INNER JOIN VarietyMaster vm ON sd.VarietyId = vm.VarietyId WHERE sd.EntryId = main.EntryId GROUP BY vm.VarietyName FOR XML PATH(''), TYPE).value('.', 'NVARCHAR(MAX)'), 1, 2, ''), '-') AS VarietyName
                     FROM (" + baseQuery + ") main ORDER BY main.EntryId DESC";
 
                 SqlDataAdapter da = new SqlDataAdapter(finalQuery, con);
@@ -177,7 +178,7 @@ namespace RiceMillManagement
                 }
                 catch (Exception ex)
                 {
-                    tran.Rollback();
+                    if (tran.Connection != null) tran.Rollback(); // not after a commit
                     ShowMsg("Transaction Failed: " + ex.Message);
                 }
             }
@@ -185,7 +186,7 @@ namespace RiceMillManagement
 
         private void ShowMsg(string msg)
         {
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('" + msg.Replace("'", "") + "');", true);
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('" + HttpUtility.JavaScriptStringEncode(msg) + "');", true);
         }
     }
 }

@@ -129,8 +129,8 @@ static class Translator
 
     static readonly (string Pattern, string Replacement)[] Rewrites =
     [
-        // STUFF((SELECT ', ' + x FROM ... FOR XML PATH('')), 1, 2, '') → the same list joined by string_agg
-        (@"\bSTUFF\s*\(\s*\(\s*SELECT\s+(?<sep>" + Lit + @")\s*\+\s*(?<expr>.+?)\s+FROM\s+(?<from>.+?)\s+FOR\s+XML\s+PATH\s*\(\s*" + Lit + @"\s*\)\s*\)\s*,\s*1\s*,\s*\d+\s*,\s*" + Lit + @"\s*\)", null),
+        // STUFF((SELECT ', ' + x FROM ... FOR XML PATH('')[, TYPE).value('.', 'NVARCHAR(MAX)')]), 1, 2, '') → the same list joined by string_agg
+        (@"\bSTUFF\s*\(\s*\(\s*SELECT\s+(?<sep>" + Lit + @")\s*\+\s*(?<expr>.+?)\s+FROM\s+(?<from>.+?)\s+FOR\s+XML\s+PATH\s*\(\s*" + Lit + @"\s*\)(\s*,\s*TYPE\s*\)\s*\.\s*value\s*\(\s*" + Lit + @"\s*,\s*" + Lit + @")?\s*\)\s*,\s*1\s*,\s*\d+\s*,\s*" + Lit + @"\s*\)", null),
         (@"\bISNULL\s*\(", "COALESCE("),
         (@"\bGETDATE\s*\(\s*\)", "LOCALTIMESTAMP"),
         // LIKE is refused on the case-insensitive collation (below): its left side takes the deterministic one

@@ -62,6 +62,8 @@ public class SaleTests
         await web.Get("SaleEntry.aspx");
         await web.Post(new() { ["txtTotalBags"] = "0" }, submit: "btnSaveEntry");
         Assert.Contains("Product items grid cannot be empty boss!", web.Alerts);
+        await web.Post(new() { ["ddlProduct"] = web.OptionValue("ddlProduct", web.Options("ddlProduct")[1]), ["txtGridBags"] = "2.5", ["txtGridWeight"] = "100" }, submit: "btnAddProduct");
+        Assert.Contains("Please allocate bags validation details correctly first boss!", web.Alerts);
     }
 
     [Fact]
@@ -82,11 +84,16 @@ public class SaleTests
         Assert.Equal("26=00", web.Text("txtTruckGrossWeight"));
         Assert.Equal("Society", web.Text("ddlPartyType"));
         Assert.Equal(2, web.GridRows("gvProducts").Count);
-        await web.Post(new() { ["txtVehicle"] = "CG07 ZZ 9", ["txtAdvance"] = "1000" }, submit: "btnUpdate");
+        await web.Post(new() { ["txtVehicle"] = "CG07 ZZ 9", ["txtAdvance"] = "1000", ["txtDiscountAmt"] = "500" }, submit: "btnUpdate");
+        Assert.Equal("43328.00", web.Text("txtFinalAmount")); // shown as saved: the discount taken off
         Assert.Contains("Sale Invoice Updated Successfully!", web.Alerts);
         Assert.Equal("CG07 ZZ 9", WebForm.Sql("SELECT VehicleNo FROM SaleEntry WHERE EntryId = @id", ("id", id)));
         Assert.Equal(25m, WebForm.Sql("SELECT SUM(Weight) FROM SaleDetails WHERE EntryId = @id", ("id", id)));
-        Assert.Equal(43828m, WebForm.Sql("SELECT FinalAmount FROM SaleEntry WHERE EntryId = @id", ("id", id)));
+        Assert.Equal(43328m, WebForm.Sql("SELECT FinalAmount FROM SaleEntry WHERE EntryId = @id", ("id", id)));
+
+        await web.Get($"SaleEdit.aspx?id={id}"); // a product row added without a rate
+        await web.Post(new() { ["ddlProduct"] = web.OptionValue("ddlProduct", web.Options("ddlProduct")[1]), ["txtGridBags"] = "2", ["txtGridWeight"] = "1=00", ["txtGridRate"] = "" }, submit: "btnAddProduct");
+        Assert.Equal(3, web.GridRows("gvProducts").Count);
 
         await web.Get("SaleEntryList.aspx");
         await web.RowCommand("gvList", party, "Delete");
