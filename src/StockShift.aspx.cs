@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Configuration;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
@@ -195,13 +196,15 @@ namespace RiceMillManagement
                     SqlCommand outCmd = new SqlCommand(@"
                         UPDATE StockMaster 
                         SET TotalBags = TotalBags - @Bags, TotalWeight = TotalWeight - @Weight 
-                        WHERE ProductId = @ProductId AND GodownId = @GodownId AND (VarietyId IS NULL OR VarietyId = 0)", con, tran);
+                        WHERE ProductId = @ProductId AND GodownId = @GodownId AND (VarietyId IS NULL OR VarietyId = 0)
+                          AND TotalBags >= @Bags AND TotalWeight >= @Weight", con, tran);
 
                     outCmd.Parameters.AddWithValue("@Bags", shiftBags);
                     outCmd.Parameters.AddWithValue("@Weight", shiftWeight);
                     outCmd.Parameters.AddWithValue("@ProductId", productId);
                     outCmd.Parameters.AddWithValue("@GodownId", fromGodownId);
-                    outCmd.ExecuteNonQuery();
+                    if (outCmd.ExecuteNonQuery() == 0) // another shift took the stock since the check above
+                        throw new Exception("Insufficient stock balance available in source warehouse boss!");
 
                     // 4. EXECUTE DESTINATION WAREHOUSE RECEPTION
                     SqlCommand inCmd = new SqlCommand(@"
@@ -270,7 +273,7 @@ namespace RiceMillManagement
 
         private void ShowMsg(string msg)
         {
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('" + msg.Replace("'", "") + "')", true);
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "msg", "alert('" + HttpUtility.JavaScriptStringEncode(msg) + "')", true);
         }
     }
 }

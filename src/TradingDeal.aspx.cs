@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data;
@@ -809,7 +810,7 @@ WHERE DealId=@DealId",
             this.GetType(),
             "msg",
             "alert('" +
-            msg.Replace("'", "") +
+            HttpUtility.JavaScriptStringEncode(msg) +
             "')",
             true);
         }
