@@ -194,8 +194,8 @@ namespace RiceMillManagement
                     cmdHeader.Parameters.AddWithValue("@NetWeight", finalNetKgs / 100);
 
                     // Extra UI inputs binding
-                    cmdHeader.Parameters.AddWithValue("@PartyType", ddlPartyType.SelectedValue.ToString().Trim());
-                    cmdHeader.Parameters.AddWithValue("@BardanaStatus", ddlBardanaStatus.SelectedValue.ToString().Trim());
+                    cmdHeader.Parameters.AddWithValue("@PartyType", ddlPartyType.SelectedValue.Trim());
+                    cmdHeader.Parameters.AddWithValue("@BardanaStatus", ddlBardanaStatus.SelectedValue.Trim());
                     cmdHeader.Parameters.AddWithValue("@BuyJootQty", decimal.TryParse(txtBuyJootQty.Text, out decimal bjq) ? bjq : 0);
                     cmdHeader.Parameters.AddWithValue("@BuyJootRate", decimal.TryParse(txtBuyJootRate.Text, out decimal bjr) ? bjr : 0);
                     cmdHeader.Parameters.AddWithValue("@BuyPlasticQty", decimal.TryParse(txtBuyPlasticQty.Text, out decimal bpq) ? bpq : 0);

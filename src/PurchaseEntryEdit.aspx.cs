@@ -241,8 +241,8 @@ namespace RiceMillManagement
             if (pType == "FARMER") bardanaPrice = 0.700m;
             else if (pType == "TRADER") bardanaPrice = 0.600m;
 
-            decimal joot = Math.Round(((decimal)billJ * bardanaPrice) + ((decimal)billP * 0.200m), 0);
-            txtBardanaDed.Text = joot.ToString("0");
+            decimal bardanaKg = Math.Round((billJ * bardanaPrice) + (billP * 0.200m), 0);
+            txtBardanaDed.Text = bardanaKg.ToString("0");
 
             decimal dKg = 60; decimal dAmt = 100;
             if (gross > 0 && gross <= 40) { dKg = 20; dAmt = 50; }
@@ -251,11 +251,11 @@ namespace RiceMillManagement
             txtDharmkata.Text = dKg.ToString("0");
             txtDharmkataAmt.Text = dAmt.ToString("0.00");
 
-            decimal totalDeducetionKg = joot + dKg;
-            lblTotalDeductionKg.Text = "Total Weight Deduction: " + totalDeducetionKg.ToString("0") + " Kg";
+            decimal totalDeductionKg = bardanaKg + dKg;
+            lblTotalDeductionKg.Text = "Total Weight Deduction: " + totalDeductionKg.ToString("0") + " Kg";
 
             // 🔥 Truck weight subtraction math check out (Gross Decimal minus Total Deductions Weight Unit)
-            txtFinalWeight.Text = (gross - (totalDeducetionKg / 100m)).ToString("0.00");
+            txtFinalWeight.Text = (gross - (totalDeductionKg / 100m)).ToString("0.00");
 
             DataTable grid = (DataTable)ViewState["ProductItems"];
             decimal gross_amt = 0;
@@ -264,7 +264,7 @@ namespace RiceMillManagement
             txtNetAmount.Text = gross_amt.ToString("0.00");
 
             decimal hamRate = decimal.TryParse(txtHamaliRate.Text, out decimal hR) ? hR : 4.00m;
-            decimal hamAmt = (decimal)totalBags * hamRate; txtHamali.Text = Math.Round(hamAmt, 0).ToString("0.00");
+            decimal hamAmt = totalBags * hamRate; txtHamali.Text = Math.Round(hamAmt, 0).ToString("0.00");
 
             decimal brokAmt = ParseDesiWeightToDecimal(txtFinalWeight.Text) * (decimal.TryParse(txtBrokerage.Text, out decimal bk) ? bk : 3.00m);
             txtBrokerageAmt.Text = Math.Round(brokAmt, 0).ToString("0.00");
@@ -373,8 +373,8 @@ namespace RiceMillManagement
                     cmd.Parameters.AddWithValue("@GrossWeight", ParseDesiWeightToDecimal(txtTruckGrossWeight.Text));
                     cmd.Parameters.AddWithValue("@NetWeight", ParseDesiWeightToDecimal(txtFinalWeight.Text));
 
-                    cmd.Parameters.AddWithValue("@PartyType", ddlPartyType.SelectedValue.ToString().Trim());
-                    cmd.Parameters.AddWithValue("@BardanaStatus", ddlBardanaStatus.SelectedValue.ToString().Trim());
+                    cmd.Parameters.AddWithValue("@PartyType", ddlPartyType.SelectedValue.Trim());
+                    cmd.Parameters.AddWithValue("@BardanaStatus", ddlBardanaStatus.SelectedValue.Trim());
                     cmd.Parameters.AddWithValue("@BuyJootQty", string.IsNullOrEmpty(txtBuyJootQty.Text) ? 0 : Convert.ToInt32(txtBuyJootQty.Text));
                     cmd.Parameters.AddWithValue("@BuyJootRate", string.IsNullOrEmpty(txtBuyJootRate.Text) ? 0 : Convert.ToDecimal(txtBuyJootRate.Text));
                     cmd.Parameters.AddWithValue("@BuyPlasticQty", string.IsNullOrEmpty(txtBuyPlasticQty.Text) ? 0 : Convert.ToInt32(txtBuyPlasticQty.Text));

@@ -415,8 +415,8 @@ namespace RiceMillManagement
                     cmd.Parameters.AddWithValue("@Note", txtNote.Text.Trim());
                     cmd.Parameters.AddWithValue("@GrossWeight", ParseDesiWeightToDecimal(txtTruckGrossWeight.Text));
                     cmd.Parameters.AddWithValue("@NetWeight", ParseDesiWeightToDecimal(txtFinalWeight.Text));
-                    cmd.Parameters.AddWithValue("@PartyType", ddlPartyType.SelectedValue.ToString().Trim());
-                    cmd.Parameters.AddWithValue("@BardanaStatus", ddlBardanaStatus.SelectedValue.ToString().Trim());
+                    cmd.Parameters.AddWithValue("@PartyType", ddlPartyType.SelectedValue.Trim());
+                    cmd.Parameters.AddWithValue("@BardanaStatus", ddlBardanaStatus.SelectedValue.Trim());
                     cmd.Parameters.AddWithValue("@BuyJootQty", string.IsNullOrEmpty(txtBuyJootQty.Text) ? 0 : Convert.ToInt32(txtBuyJootQty.Text));
                     cmd.Parameters.AddWithValue("@BuyJootRate", string.IsNullOrEmpty(txtBuyJootRate.Text) ? 0 : Convert.ToDecimal(txtBuyJootRate.Text));
                     cmd.Parameters.AddWithValue("@BuyPlasticQty", string.IsNullOrEmpty(txtBuyPlasticQty.Text) ? 0 : Convert.ToInt32(txtBuyPlasticQty.Text));

@@ -221,7 +221,7 @@ namespace RiceMillManagement
                     decimal brokerageAmt = decimal.TryParse(txtBrokerageAmt.Text, out decimal brA) ? brA : 0;
                     decimal buyBagsCharges = decimal.TryParse(txtBuyBagsTotalAmt.Text, out decimal bbT) ? bbT : 0;
 
-                    string baStatus = ddlBardanaStatus.SelectedValue.ToString().Trim();
+                    string baStatus = ddlBardanaStatus.SelectedValue.Trim();
                     decimal bardanaDedKg = 0;
                     if (baStatus.ToUpper() != "SALE") { bardanaDedKg = decimal.TryParse(txtBardanaDed.Text, out decimal bD) ? bD : 0; }
 
@@ -261,7 +261,7 @@ namespace RiceMillManagement
                     cmd.Parameters.AddWithValue("@Note", txtNote.Text.Trim());
                     cmd.Parameters.AddWithValue("@GrossWeight", truckGrossKg / 100);
                     cmd.Parameters.AddWithValue("@NetWeight", truckNetKg / 100);
-                    cmd.Parameters.AddWithValue("@PartyType", ddlPartyType.SelectedValue.ToString().Trim());
+                    cmd.Parameters.AddWithValue("@PartyType", ddlPartyType.SelectedValue.Trim());
                     cmd.Parameters.AddWithValue("@BardanaStatus", baStatus);
                     cmd.Parameters.AddWithValue("@BuyJootQty", int.TryParse(txtBuyJootQty.Text, out int bjq) ? bjq : 0);
                     cmd.Parameters.AddWithValue("@BuyJootRate", decimal.TryParse(txtBuyJootRate.Text, out decimal bjr) ? bjr : 0);
